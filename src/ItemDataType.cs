@@ -1,0 +1,6 @@
+public enum ItemDataType
+{
+    shield,
+    wing,
+    magnet
+}
