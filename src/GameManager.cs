@@ -215,7 +215,7 @@ public class GameManager : MonoBehaviour
         _players.Clear();
     }
 
-    public void ReadyGame(bool setFirst)
+    public void ReadyGame(bool setFirst = true)
     {
         Debug.Log("ReadyGame() setFirst: " + setFirst);
         
@@ -847,7 +847,7 @@ public class GameManager : MonoBehaviour
         }
     }
 
-    public void ChangeActiveCameraController(int index)
+    public void ChangeActiveCameraController(int index = -1)
     {
         for (int i = 0; i < _cameraControllersAvailable.Length; i++)
         {
