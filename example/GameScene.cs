@@ -15,6 +15,7 @@ public static class GameScene
     static readonly int Ground = LayerMask.NameToLayer("Ground");
     static readonly int Actors = LayerMask.NameToLayer("Actors");
     static readonly int Vehicles = LayerMask.NameToLayer("Vehicles");
+    static readonly Vector3 StartPosition = new Vector3(0, 0, -8);
 
     public static void Load() => Engine.Load(Build);
 
@@ -53,7 +54,7 @@ public static class GameScene
         var ui = BuildUI(out var selectCamera, out var newVehicleCamera);
 
         var gm = new GameObject("GameManager").AddComponent<GameManager>();
-        gm.StartPosition = new Vector3(0, 0, -8);
+        gm.StartPosition = StartPosition;
         gm.DynamicCameras = true;
         gm.CameraControllers = cameras;
         gm.ui = ui;
@@ -196,6 +197,7 @@ public static class GameScene
         var go = new GameObject(name) { tag = "MainCamera" };
         go.AddComponent<Camera>();
         go.transform.rotation = rotation;
+        go.transform.position = StartPosition + offset;
         var controller = go.AddComponent<CameraController>();
         controller.Offset = offset;
         return controller;

@@ -11,7 +11,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         public static implicit operator ObscuredInt(int v) => new ObscuredInt { value = v };
         public static implicit operator int(ObscuredInt o) => o.value;
         public static ObscuredInt operator ++(ObscuredInt o) => o.value + 1;
-        public static ObscuredInt operator --(ObscuredInt o) => o.value - 1;
         public bool Equals(ObscuredInt o) => value == o.value;
         public override bool Equals(object obj) => obj is ObscuredInt o && Equals(o);
         public override int GetHashCode() => value.GetHashCode();
@@ -23,8 +22,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         [SerializeField] long value;
         public static implicit operator ObscuredLong(long v) => new ObscuredLong { value = v };
         public static implicit operator long(ObscuredLong o) => o.value;
-        public static ObscuredLong operator ++(ObscuredLong o) => o.value + 1;
-        public static ObscuredLong operator --(ObscuredLong o) => o.value - 1;
         public bool Equals(ObscuredLong o) => value == o.value;
         public override bool Equals(object obj) => obj is ObscuredLong o && Equals(o);
         public override int GetHashCode() => value.GetHashCode();

@@ -43,7 +43,6 @@ namespace UnityEngine
         }
 
         public void SetTextureOffset(string name, Vector2 value) => offsets[name] = value;
-        public Vector2 GetTextureOffset(string name) => offsets.TryGetValue(name, out var v) ? v : default;
     }
 
     public class Renderer : Component
@@ -73,7 +72,6 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public bool loop;
-        public float volume = 1f;
         public readonly List<AudioClip> played = new List<AudioClip>();
         public bool isPlaying { get; private set; }
 

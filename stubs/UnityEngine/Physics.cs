@@ -50,7 +50,6 @@ namespace UnityEngine
     {
         public Collider collider;
         public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
     }
 
     public struct LayerMask
@@ -102,9 +101,6 @@ namespace UnityEngine
             hitInfo = hits.OrderBy(h => h.distance).FirstOrDefault();
             return hits.Length > 0;
         }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.MaxValue, int layerMask = -5) =>
-            Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
 
         /// <summary>
         /// Each frame, a moving body's new overlaps send OnTriggerEnter when either side is a trigger, else
