@@ -123,8 +123,9 @@ public static class GameScene
         carousel.transform.position = new Vector3(1000, 0, 0);
         var row = Child(carousel, "Display", Vector3.zero).transform;
         var rig = Child(carousel, "Rig", Vector3.zero).transform;
-        selectCamera = Child(rig.gameObject, "VehicleSelectCamera", new Vector3(0, 3, -10)).AddComponent<Camera>();
-        selectCamera.transform.localRotation = Quaternion.Euler(10, 0, 0);
+        // Far enough back that the neighbours of the centred model are on screen too.
+        selectCamera = Child(rig.gameObject, "VehicleSelectCamera", new Vector3(0, 4, -24)).AddComponent<Camera>();
+        selectCamera.transform.localRotation = Quaternion.Euler(7, 0, 0);
         selectCamera.gameObject.SetActive(false);
         var select = Panel(canvas, "VehicleSelectUI", false).AddComponent<VehicleSelectUI>();
         var swiper = Panel(select.gameObject, "Swiper").AddComponent<CharacterSwiper>();
