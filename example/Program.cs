@@ -26,6 +26,10 @@ public static class Program
             {
                 Run(words);
             }
+            catch (TargetInvocationException e)
+            {
+                Debug.LogError(e.InnerException);
+            }
             catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)
             {
                 Console.WriteLine("? " + line + "\n" + Help);
@@ -64,8 +68,8 @@ public static class Program
     static void Click(string target, string arg)
     {
         var name = target.Split('.');
-        var component = Engine.SceneComponents().FirstOrDefault(c => c.GetType().Name == name[0])
-            ?? throw new ArgumentException("no " + name[0]);
+        var component = Engine.SceneComponents().FirstOrDefault(c => (c.GetType().Name == name[0] || c.name == name[0])
+            && (c.GetType().GetField(name[1]) != null || c.GetType().GetMethods().Any(m => m.Name == name[1]))) ?? throw new ArgumentException("no " + target);
         var field = component.GetType().GetField(name[1])?.GetValue(component);
         var button = (field as Button) ?? (field as GameObject)?.GetComponent<Button>() ?? (field as Component)?.GetComponent<Button>();
         if (button != null)
