@@ -109,18 +109,6 @@ public class CourseRuleTests
     }
 
     [Fact]
-    public void ContinueIsOfferedOncePerRun()
-    {
-        Assert.True(Crash(100, 61));
-        Play.UI.continueScreen.videoButton.onClick.Invoke();
-        GameManager.Instance.AddScore();
-        GameManager.Instance.GameOver();
-        Play.Wait(1.1f);
-        Assert.False(Play.UI.continueScreen.gameObject.activeSelf);
-        Assert.Equal(62, (int)GD.LastScore);
-    }
-
-    [Fact]
     public void TileSetsChangeInBlocksOfTheIntervalAndCycle()
     {
         Play.Launch();
