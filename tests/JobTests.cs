@@ -76,9 +76,13 @@ public class JobTests
             Engine.Step();
         }
         Assert.True(Track(4).Data.isCoinRush);
+        // The coin rush reuses course 0's tiles, scored ones too: their checkpoints count again.
+        Assert.All(Track(4).GetComponentsInChildren<GroundTile>(), t => Assert.Contains(t.GetComponentsInChildren<Transform>(), c => c.name == "checkpoint"));
         Assert.Null(Track(0));
         Play.Wait(0.6f);
         Assert.Equal(Constants.Instance.backgroundColors[1], Camera.main.backgroundColor);
+        var tileMesh = Track(4).GetComponentsInChildren<MeshRenderer>().First(r => r.name == "TileMesh");
+        Assert.Equal(Constants.Instance.TileColorOffsets[1], tileMesh.material.GetTextureOffset("_MainTex"));
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -107,8 +111,11 @@ public class JobTests
     [Fact]
     public void Job04_ContinueOncePerRunForCoinsOrVideoKeepsTheScore()
     {
+        // Any score may continue here; the thresholds have their own test.
         int newbieScoreMin = Constants.Instance.newbieScoreMin;
+        float continueRate = Constants.Instance.continueRate;
         Constants.Instance.newbieScoreMin = 0;
+        Constants.Instance.continueRate = 0;
         try
         {
             Play.Launch();
@@ -134,12 +141,14 @@ public class JobTests
             Play.DriveOff();
             Play.UI.continueScreen.videoButton.onClick.Invoke();
             Play.Wait(2.05f);
+            Assert.True(GameManager.Instance.IsPlaying);
             Assert.True(Play.Car.isActiveAndEnabled);
             Assert.Equal(400, GD.Coin);
         }
         finally
         {
             Constants.Instance.newbieScoreMin = newbieScoreMin;
+            Constants.Instance.continueRate = continueRate;
         }
     }
 
@@ -266,6 +275,9 @@ public class JobTests
         Assert.True(GD.HasPurchased);
         GameManager.Instance.CollectCoin(1, Vector3.zero);
         Assert.Equal(1002, GD.Coin);
+        Assert.Equal("+2", Play.Find<FloatingText>().text.text);
+        Play.Wait(1.1f);
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType<FloatingText>());
     }
 
     [Fact]

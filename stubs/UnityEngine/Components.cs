@@ -43,6 +43,7 @@ namespace UnityEngine
         }
 
         public void SetTextureOffset(string name, Vector2 value) => offsets[name] = value;
+        public Vector2 GetTextureOffset(string name) => offsets.TryGetValue(name, out var v) ? v : default;
     }
 
     public class Renderer : Component
