@@ -51,7 +51,7 @@ public static class GameScene
         background.scrollMax = new Vector3(60, 0, 60);
         background.speed = 10;
 
-        var ui = BuildUI(out var selectCamera, out var newVehicleCamera);
+        var ui = BuildUI();
 
         var gm = new GameObject("GameManager").AddComponent<GameManager>();
         gm.StartPosition = StartPosition;
@@ -66,7 +66,7 @@ public static class GameScene
         gm.ShieldFX = Prefab("ShieldFX");
     }
 
-    static UIGame BuildUI(out Camera selectCamera, out Camera newVehicleCamera)
+    static UIGame BuildUI()
     {
         var canvas = Panel(null, "Canvas");
         var ui = canvas.AddComponent<UIGame>();
@@ -124,7 +124,7 @@ public static class GameScene
         var row = Child(carousel, "Display", Vector3.zero).transform;
         var rig = Child(carousel, "Rig", Vector3.zero).transform;
         // Far enough back that the neighbours of the centred model are on screen too.
-        selectCamera = Child(rig.gameObject, "VehicleSelectCamera", new Vector3(0, 4, -24)).AddComponent<Camera>();
+        var selectCamera = Child(rig.gameObject, "VehicleSelectCamera", new Vector3(0, 4, -24)).AddComponent<Camera>();
         selectCamera.transform.localRotation = Quaternion.Euler(7, 0, 0);
         selectCamera.gameObject.SetActive(false);
         var select = Panel(canvas, "VehicleSelectUI", false).AddComponent<VehicleSelectUI>();
@@ -145,7 +145,7 @@ public static class GameScene
 
         var stage = new GameObject("NewVehicleStage");
         stage.transform.position = new Vector3(2000, 0, 0);
-        newVehicleCamera = Child(stage, "NewVehicleCamera", new Vector3(0, 3, -10)).AddComponent<Camera>();
+        var newVehicleCamera = Child(stage, "NewVehicleCamera", new Vector3(0, 3, -10)).AddComponent<Camera>();
         newVehicleCamera.gameObject.SetActive(false);
         var newVehicle = Panel(canvas, "NewVehicleUI", false).AddComponent<NewVehicleUI>();
         newVehicle.display = stage.transform;
