@@ -24,12 +24,10 @@ namespace Outrun
 
         public void ClearCources()
         {
-            foreach (var course in courses)
+            while (courses.Count > 0)
             {
-                course.ClearObjects(true);
-                Destroy(course.gameObject);
+                RemoveFirstCourse();
             }
-            courses.Clear();
             nextTrackIndex = 0;
         }
 
@@ -90,10 +88,15 @@ namespace Outrun
             // The car has just reached the course before this one; courses two behind that are done with.
             while (courses[0].TrackIndex < trackIndex - 2)
             {
-                courses[0].ClearObjects(true);
-                Destroy(courses[0].gameObject);
-                courses.RemoveAt(0);
+                RemoveFirstCourse();
             }
+        }
+
+        private void RemoveFirstCourse()
+        {
+            courses[0].ClearObjects(true);
+            Destroy(courses[0].gameObject);
+            courses.RemoveAt(0);
         }
 
         public void ChangeCourseColor(int tileSetIndex)

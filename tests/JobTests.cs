@@ -17,7 +17,7 @@ public class JobTests
 {
     static string SaveWith(Action<GameData> change)
     {
-        var folder = Path.Combine(Path.GetTempPath(), "outrun-tests", Guid.NewGuid().ToString("N"));
+        var folder = Play.NewSaveFolder();
         Application.persistentDataPath = folder;
         var data = new GameData();
         data.ResetUID();

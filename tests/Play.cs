@@ -11,9 +11,11 @@ using Xunit;
 /// </summary>
 public static class Play
 {
+    public static string NewSaveFolder() => Path.Combine(Path.GetTempPath(), "outrun-tests", Guid.NewGuid().ToString("N"));
+
     public static string Launch(string saveFolder = null, bool debug = false)
     {
-        saveFolder ??= Path.Combine(Path.GetTempPath(), "outrun-tests", Guid.NewGuid().ToString("N"));
+        saveFolder ??= NewSaveFolder();
         Application.persistentDataPath = saveFolder;
         Debug.isDebugBuild = debug;
         UnityEngine.Random.InitState(7);

@@ -118,8 +118,7 @@ namespace UnityEngine
             HasQuit = true;
         }
 
-        static List<Behaviour> Live() =>
-            SceneObjects().SelectMany(g => g.components).OfType<Behaviour>().Where(b => b.live).ToList();
+        static List<Behaviour> Live() => SceneComponents().OfType<Behaviour>().Where(b => b.live).ToList();
 
         /// <summary>Brings an object's behaviours in line with its state: Awake once active, OnEnable/OnDisable.</summary>
         internal static void Refresh(GameObject go)

@@ -80,8 +80,7 @@ namespace UnityEngine
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) =>
             ignored[layer1, layer2] = ignored[layer2, layer1] = ignore;
 
-        static List<Collider> LiveColliders() =>
-            Engine.SceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<Collider>().Where(c => c.Live).ToList();
+        static List<Collider> LiveColliders() => Engine.SceneComponents().OfType<Collider>().Where(c => c.Live).ToList();
 
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.MaxValue, int layerMask = -5)
         {
@@ -128,21 +127,15 @@ namespace UnityEngine
                 if (!a.Live || !b.Live) continue;
                 if (a.isTrigger || b.isTrigger)
                 {
-                    Send(body.gameObject, "OnTriggerEnter", b);
-                    Send(b.gameObject, "OnTriggerEnter", a);
+                    body.gameObject.SendMessage("OnTriggerEnter", b, SendMessageOptions.DontRequireReceiver);
+                    b.gameObject.SendMessage("OnTriggerEnter", a, SendMessageOptions.DontRequireReceiver);
                 }
                 else
                 {
-                    Send(body.gameObject, "OnCollisionEnter", new Collision { collider = b });
-                    Send(b.gameObject, "OnCollisionEnter", new Collision { collider = a });
+                    body.gameObject.SendMessage("OnCollisionEnter", new Collision { collider = b }, SendMessageOptions.DontRequireReceiver);
+                    b.gameObject.SendMessage("OnCollisionEnter", new Collision { collider = a }, SendMessageOptions.DontRequireReceiver);
                 }
             }
-        }
-
-        static void Send(GameObject go, string message, object arg)
-        {
-            if (!go.activeInHierarchy) return;
-            foreach (var mb in go.components.OfType<MonoBehaviour>().ToArray()) Engine.Call(mb, message, arg);
         }
     }
 }
