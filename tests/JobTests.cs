@@ -181,7 +181,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job06_TappingAnOwnedVehicleMakesItTheNextCar()
+    public void Job06_TappingOrDraggingToAnOwnedVehicleMakesItTheNextCar()
     {
         Play.Launch();
         Play.Data.AddCoin(1000);
@@ -199,9 +199,16 @@ public class JobTests
         Assert.Equal(picked, GD.SelectedVehicle);
         Assert.Equal(Constants.Instance.vehicles[picked].GetFullName(), Play.Text("VehicleName"));
 
+        // A drag to the right brings a lower model under the centre.
+        Engine.Touch(540, 960);
+        for (int x = 600; x <= 960; x += 60) { Engine.Move(x, 960); Engine.Step(); }
+        Engine.Release();
+        Play.Wait(0.6f);
+        Assert.NotEqual(Constants.Instance.vehicles[picked].GetFullName(), Play.Text("VehicleName"));
+
         Play.UI.vehicleSelectUI.BackToMenu();
         Play.Wait(0.6f);
-        Assert.Equal(Constants.Instance.vehicles[picked].id, Play.Car.name);
+        Assert.Equal(Constants.Instance.vehicles[GD.SelectedVehicle].id, Play.Car.name);
     }
 
     [Fact]
