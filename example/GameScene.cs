@@ -122,10 +122,6 @@ public static class GameScene
         var carousel = new GameObject("Carousel");
         carousel.transform.position = new Vector3(1000, 0, 0);
         var row = Child(carousel, "Display", Vector3.zero).transform;
-        // The stage behind the models, on their layer, so the swiper's drag rays hit something all along the row.
-        var backdrop = Child(carousel, "Backdrop", Vector3.zero);
-        backdrop.layer = Vehicles;
-        Box(backdrop, new Vector3(Constants.Instance.vehicles.Count * 3, 0, 6), new Vector3(Constants.Instance.vehicles.Count * 6 + 60, 80, 1));
         var rig = Child(carousel, "Rig", Vector3.zero).transform;
         // Far enough back that the neighbours of the centred model are on screen too.
         var selectCamera = Child(rig.gameObject, "VehicleSelectCamera", new Vector3(0, 4, -24)).AddComponent<Camera>();
@@ -139,6 +135,10 @@ public static class GameScene
         Set(swiper, "vehicleLayer", (LayerMask)(1 << Vehicles));
         Set(swiper, "rayPosition", new Vector2(0.5f, 0.5f));
         swiper.viewMax = new Vector3((Constants.Instance.vehicles.Count - 1) * select.spacing, 0, 0);
+        // The stage behind the models, on their layer, so the swiper's drag rays hit something all along the row.
+        var backdrop = Child(carousel, "Backdrop", Vector3.zero);
+        backdrop.layer = Vehicles;
+        Box(backdrop, new Vector3(swiper.viewMax.x / 2, 0, 6), new Vector3(swiper.viewMax.x + 60, 80, 1));
         select.swiper = swiper;
         select.display = row;
         select.nameText = Label(select.gameObject, "VehicleName");
