@@ -93,9 +93,9 @@ namespace Outrun
                 GameManager.Instance.AddScore();
                 other.gameObject.SetActive(false);
             }
-            else if (other.GetComponentInParent<Coin>())
+            else if (other.GetComponentInParent<Coin>() is Coin coin)
             {
-                Collect(other.GetComponentInParent<Coin>());
+                Collect(coin);
             }
             else
             {
