@@ -227,8 +227,8 @@ public class Course : MonoBehaviour
 
         bool spawn = false;
         // Placement is forced once remaining coins reach remaining tiles, otherwise it is a 50%
-        // chance. leftCoins drops per coin, so a 3-coin tile uses 3.
-        if (leftCoins >= leftTiles)
+        // chance; with no coins left there is none. leftCoins drops per coin, so a 3-coin tile uses 3.
+        if (leftCoins > 0 && leftCoins >= leftTiles)
             spawn = true;
         else if (leftCoins > 0 && Random.Range(0, 100) < 50)
             spawn = true;

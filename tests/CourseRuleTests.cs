@@ -68,6 +68,12 @@ public class CourseRuleTests
             Assert.All(placed, o => Assert.True(o.tile > 0 && data.directions[o.tile] == Dir.forward));
             Assert.Equal(data.obstacles.Take(placed.Length), placed.Select(o => o.type));
         }
+
+        // A coin rush: rows of five with side copies on the boosters after the first, none on the three closing tiles.
+        course.LoadCoinRush(new Vector3(10, 0, 10), Vector3.zero, 0);
+        var rush = course.GetComponentsInChildren<GroundTile>();
+        var rushCoins = Object.FindObjectsOfType<Coin>().ToLookup(k => TileAt(rush, k.transform.position));
+        Assert.Equal(new[] { 0, 15, 15, 0, 0, 0 }, Enumerable.Range(0, rush.Length).Select(i => rushCoins[i].Count()));
     }
 
     [Fact]
