@@ -52,6 +52,7 @@ public class CourseData
             difficult = difficult,
             coins = coins,
             obstacles = obstacles,
+            obstaclesCooldown = obstaclesCooldown,
             tags = tags + "(DUP)",
             startPosition = startPosition,
             nextPosition = nextPosition,

@@ -472,6 +472,7 @@ public class JobTests
     {
         Play.Launch();
         var data = CourseList.Instance.courses[0].Clone();
+        Assert.Equal(0, new CourseData { obstaclesCooldown = 0 }.Clone().obstaclesCooldown);
         data.directions = new List<GroundTile.Direction>(data.directions);
         var course = new GameObject("Edited").AddComponent<Course>();
         int Tiles() => course.GetComponentsInChildren<GroundTile>().Length;
