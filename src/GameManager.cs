@@ -1052,7 +1052,9 @@ public class GameManager : MonoBehaviour
 
     public bool ProtectFromFalling()
     {
-        if (!PersistentSingleton<GameDataManager>.Instance.HaveItem(ItemDataType.wing))
+        // Without a checkpoint of this run (none reached yet, or the last one went with its
+        // cleared course) there is nowhere to return to, and the wing is kept.
+        if (!PersistentSingleton<GameDataManager>.Instance.HaveItem(ItemDataType.wing) || !lastCheckpoint)
         {
             return false;
         }
@@ -1062,8 +1064,7 @@ public class GameManager : MonoBehaviour
         
         SoundManager.Play2D(wingClip);
         
-        // This relies on CheckPoint having set lastCheckpoint earlier in the run. The car takes
-        // the rotation of the checkpoint's parent, not of the checkpoint itself.
+        // The car takes the rotation of the checkpoint's parent, not of the checkpoint itself.
         _players[0].transform.position = lastCheckpoint.position;
         _players[0].transform.localRotation = lastCheckpoint.parent.rotation;
         // The cameras are refreshed right after the teleport.

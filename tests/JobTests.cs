@@ -178,6 +178,17 @@ public class JobTests
         Assert.True(GameManager.Instance.IsPlaying);
         Assert.False(Play.Data.HaveItem(ItemDataType.wing));
         Assert.Equal(0, Play.Car.transform.position.x, 3);
+
+        // In the next run, a fall before its first checkpoint keeps the wing: the last one went with its course.
+        GameManager.Instance.GameOver(false);
+        Play.Wait(1.5f);
+        Play.UI.itemShop.Buy("wing");
+        Play.StartRun();
+        Play.Car.transform.position += Vector3.right * 100;
+        Play.Wait(1);
+        Assert.True(Play.Data.HaveItem(ItemDataType.wing));
+        Assert.False(GameManager.Instance.IsPlaying);
+        Assert.Empty(Engine.Exceptions);
     }
 
     [Fact]
