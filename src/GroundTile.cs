@@ -54,11 +54,12 @@ public class GroundTile : MonoBehaviour
 
 	public void ChangeTileColor(int index)
 	{
-		// Runs only when the index changes. The index must be valid in both offset arrays.
+		// Runs only when the index changes. The index must be valid in both offset arrays. While
+		// faded out, the saved materials get it, as FadeIn puts them back.
 		if (tileColorIndex != index)
 		{
-			tileRenderer.material.SetTextureOffset("_MainTex", ScriptableSingleton<Constants>.Instance.TileColorOffsets[index]);
-			roadRenderer.material.SetTextureOffset("_MainTex", ScriptableSingleton<Constants>.Instance.RoadColorOffsets[index]);
+			(originalTileMaterial ? originalTileMaterial : tileRenderer.material).SetTextureOffset("_MainTex", ScriptableSingleton<Constants>.Instance.TileColorOffsets[index]);
+			(originalRoadMaterial ? originalRoadMaterial : roadRenderer.material).SetTextureOffset("_MainTex", ScriptableSingleton<Constants>.Instance.RoadColorOffsets[index]);
 			tileColorIndex = index;
 		}
 	}

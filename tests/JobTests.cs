@@ -519,8 +519,11 @@ public class JobTests
         var mesh = tile.GetComponentsInChildren<MeshRenderer>().First(r => r.name == "TileMesh");
         Engine.Step();
         Assert.Equal("Transparent", mesh.sharedMaterial.name);
+        // A theme change while faded shows once the tile is back.
+        tile.GetComponent<GroundTile>().ChangeTileColor(1);
         tile.transform.position += Vector3.up * 100;
         Play.Wait(0.6f);
         Assert.Equal("TileMesh", mesh.sharedMaterial.name);
+        Assert.Equal(Constants.Instance.TileColorOffsets[1], mesh.material.GetTextureOffset("_MainTex"));
     }
 }
