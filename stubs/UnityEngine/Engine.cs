@@ -66,7 +66,7 @@ namespace UnityEngine
             foreach (var go in objects.ToArray().Where(g => g.transform.parent == null)) Refresh(go);
         }
 
-        /// <summary>One frame: Start, Update, coroutines, tweens, LateUpdate, physics contacts, due destroys.</summary>
+        /// <summary>One frame: Start, Update, coroutines, tweens, LateUpdate, physics contacts, due destroys, screen captures.</summary>
         public static void Step()
         {
             Time.Advance();
@@ -83,6 +83,7 @@ namespace UnityEngine
             Physics.Step();
             foreach (var d in pendingDestroy.ToArray())
                 if (d.at <= Time.timeD + 1e-9) { pendingDestroy.Remove(d); DestroyNow(d.obj); }
+            ScreenCapture.EndFrame();
             Input.EndFrame();
         }
 
