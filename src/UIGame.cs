@@ -404,8 +404,6 @@ public class UIGame : MonoBehaviour
     var text = Locale.Get("msg.share", constants.googlePlayStoreMarketURL, constants.appStoreMarketURL);
 
     StartCoroutine(delayedShare(path, text));
-
-    ShowCollectCoinButton(PersistentSingleton<GameDataManager>.Instance.IsReadyToCollectCoins());
   }
 
   //ゲームオーバー時の広告再生
@@ -441,11 +439,12 @@ public class UIGame : MonoBehaviour
   private IEnumerator delayedShare(string screenShotPath, string text)
   {
     // Polls every 0.05 s until the screenshot file exists, because the capture finishes after this
-    // coroutine starts.
+    // coroutine starts. The collect button stays hidden until then, so it is not in the picture.
     while (!System.IO.File.Exists(screenShotPath))
     {
       yield return new WaitForSeconds(0.05f);
     }
+    ShowCollectCoinButton(PersistentSingleton<GameDataManager>.Instance.IsReadyToCollectCoins());
     NativeShare.Share(text, screenShotPath, null, string.Empty, "image/png", true, string.Empty);
   }
 

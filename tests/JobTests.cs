@@ -367,16 +367,23 @@ public class JobTests
     public void Job13_ShareScreenshotLeaderboardAndStorePage()
     {
         var folder = Play.Launch();
+        var screenshot = Path.Combine(folder, "screenshot.png");
+        var collect = Play.UI.collectCoinButton.gameObject;
+        Play.UI.GoTitleMenu();
+        Play.Wait(0.6f);
         var log = Play.Log(() =>
         {
             Play.UI.OnShareButtonClick();
+            // The capture is taken at the frame's end, with the collect button still hidden.
+            Engine.Step();
+            Assert.True(File.Exists(screenshot));
+            Assert.False(collect.activeSelf);
             Play.Wait(0.1f);
             Play.UI.OnRankingButtonClick();
             Play.UI.OnReviewButtonClick();
         });
 
-        var screenshot = Path.Combine(folder, "screenshot.png");
-        Assert.True(File.Exists(screenshot));
+        Assert.True(collect.activeSelf);
         Assert.Contains("Can you beat my score? Android: https://example.com/store/android", log);
         Assert.Contains("file: " + screenshot, log);
         Assert.Contains("Leaderboard:", log);
