@@ -67,11 +67,13 @@ public class Constants : ScriptableSingleton<Constants>
 
     /// <summary>
     /// Returns the online time added to a 1900 UTC reference. Fractional milliseconds are dropped
-    /// by the long cast.
+    /// by the long cast. A failed lookup answers a negative value; the device's UTC time stands in then.
     /// </summary>
     public DateTime GetNow()
     {
         var milliseconds = CodeStage.AntiCheat.Detectors.TimeCheatingDetector.GetOnlineTime("pool.ntp.org");
+        if (milliseconds < 0)
+            return DateTime.UtcNow;
         var veryateRef = new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc);
         var milliSec = new TimeSpan((long)milliseconds * TimeSpan.TicksPerMillisecond);
         var current = veryateRef + milliSec;
