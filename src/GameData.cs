@@ -90,6 +90,12 @@ public class GameData
 
 		lastCollectedCoinTimeAt = 0;
 
+		itemShield = 0;
+		itemWing = 0;
+		itemMagnetExpireAt = 0;
+		playingTimeSpan = new TimeSpan();
+		loadedTime = DateTime.Now;
+
 		isLoaded = true;
 	}
 
