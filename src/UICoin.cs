@@ -97,7 +97,7 @@ public class UICoin : MonoBehaviour
     while (t < duration)
     {
       t += Time.deltaTime;
-      color.a = Mathf.Lerp(changeText.color.a, 0, t / duration);
+      color.a = Mathf.Lerp(1f, 0, t / duration);
       changeText.color = color;
       yield return new WaitForFixedUpdate();
     }
