@@ -171,7 +171,7 @@ public class CharacterSwiper : MonoBehaviour, IPointerDownHandler, IPointerUpHan
         targetPosition = target.position;
         if (m_Dragging)
         {
-            m_Center = Input.touches[m_Id].position;
+            m_Center = Input.GetTouch(0).position;
         }
     }
 }
