@@ -9,7 +9,7 @@ public class GameLoader : MonoBehaviour
 {
     void Awake()
     {
-        var dataManager = PersistentSingleton<GameDataManager>.Instance;
+        var dataManager = GameDataManager.Instance;
         dataManager.Init();
         dataManager.LoadDiskData();
         TimeCheatingDetector.StartDetection(dataManager.OnTimeCheatingDetected);

@@ -343,7 +343,7 @@ public class GameManager : MonoBehaviour
         // earn-currency analytics event reports base coins.
         collectedCoin += amount;
         
-        PersistentSingleton<GameDataManager>.Instance.AddCoin(reward);
+        GameDataManager.Instance.AddCoin(reward);
         ui.ShowFloatingText(string.Format("+{0}", reward), position);
         ui.UpdateCoin(GD.Coin, reward);
         
@@ -429,15 +429,15 @@ public class GameManager : MonoBehaviour
         var fadeOutDuration = 0.5f;
 
         var isNewBest = false;
-        PersistentSingleton<GameDataManager>.Instance.SetLastScore(score);
+        GameDataManager.Instance.SetLastScore(score);
         // The leaderboard is posted only when the best score improves. The last score is always
         // saved.
-        if (PersistentSingleton<GameDataManager>.Instance.SetBestScoreIf(score))
+        if (GameDataManager.Instance.SetBestScoreIf(score))
         {
             isNewBest = true;
             GameServiceManager.PostToLeaderboard(score);
         }
-        PersistentSingleton<GameDataManager>.Instance.AutoSave();
+        GameDataManager.Instance.AutoSave();
         
         ui.UpdateCountdownText("CLEARED!");
         // "CLEARED!" stays on screen for 3 s before the fade and the reset to a fresh run.
@@ -506,13 +506,13 @@ public class GameManager : MonoBehaviour
         var fadeOutDuration = 0.5f;
 
         var isNewBest = false;
-        PersistentSingleton<GameDataManager>.Instance.SetLastScore(score);
-        if (PersistentSingleton<GameDataManager>.Instance.SetBestScoreIf(score))
+        GameDataManager.Instance.SetLastScore(score);
+        if (GameDataManager.Instance.SetBestScoreIf(score))
         {
             GameServiceManager.PostToLeaderboard(score);
             isNewBest = true;
         }
-        PersistentSingleton<GameDataManager>.Instance.AutoSave();
+        GameDataManager.Instance.AutoSave();
 
         // A run ending with 0 points logs no score event.
         if (score > 0)
@@ -573,7 +573,7 @@ public class GameManager : MonoBehaviour
     {
         // The coin-collect button needs both GameDataManager's readiness and a loaded rewarded
         // video.
-        return PersistentSingleton<GameDataManager>.Instance.IsReadyToCollectCoins() && IsReadyRewardedVideo();
+        return GameDataManager.Instance.IsReadyToCollectCoins() && IsReadyRewardedVideo();
     }
     
     private bool IsReadyToShowAds()
@@ -942,7 +942,7 @@ public class GameManager : MonoBehaviour
     [ContextMenu("ShowNextDailyReward")]
     internal void ShowNextDailyReward()
     {
-        PersistentSingleton<GameDataManager>.Instance.TestDaily();
+        GameDataManager.Instance.TestDaily();
         CheckDailyReward();
     }
 
@@ -966,9 +966,9 @@ public class GameManager : MonoBehaviour
             return;
         }
 
-        var hasAllDailyRewardVehicles = PersistentSingleton<GameDataManager>.Instance.HasAllDailyRewardVehicles();
+        var hasAllDailyRewardVehicles = GameDataManager.Instance.HasAllDailyRewardVehicles();
         
-        var result = PersistentSingleton<GameDataManager>.Instance.CheckDailyReward();
+        var result = GameDataManager.Instance.CheckDailyReward();
         if (result == null)
         {
             return;
@@ -1054,12 +1054,12 @@ public class GameManager : MonoBehaviour
     {
         // Without a checkpoint of this run (none reached yet, or the last one went with its
         // cleared course) there is nowhere to return to, and the wing is kept.
-        if (!PersistentSingleton<GameDataManager>.Instance.HaveItem(ItemDataType.wing) || !lastCheckpoint)
+        if (!GameDataManager.Instance.HaveItem(ItemDataType.wing) || !lastCheckpoint)
         {
             return false;
         }
         
-        PersistentSingleton<GameDataManager>.Instance.UseItem(ItemDataType.wing);
+        GameDataManager.Instance.UseItem(ItemDataType.wing);
         ui.UpdateItems();
         
         SoundManager.Play2D(wingClip);
@@ -1081,7 +1081,7 @@ public class GameManager : MonoBehaviour
         Debug.Log("ProtectFromObstacle() : " + obstacle.name);
         ObstacleObject o = obstacle.GetComponentInParent<ObstacleObject>();
         
-        if (!PersistentSingleton<GameDataManager>.Instance.HaveItem(ItemDataType.shield))
+        if (!GameDataManager.Instance.HaveItem(ItemDataType.shield))
         {
             return false;
         }
@@ -1090,7 +1090,7 @@ public class GameManager : MonoBehaviour
         // item is consumed.
         obstacle.GetComponentInParent<ObstacleObject>().Despawn();
 
-        PersistentSingleton<GameDataManager>.Instance.UseItem(ItemDataType.shield);
+        GameDataManager.Instance.UseItem(ItemDataType.shield);
         ui.UpdateItems();
         
         var shield = PoolManager.Spawn(ShieldFX, _players[0].transform.position, Quaternion.identity);
@@ -1115,12 +1115,12 @@ public class GameManager : MonoBehaviour
     private void SetNotification()
     {
         // The GameDataManager instance may already be gone, for example while the app is quitting.
-        if (!PersistentSingleton<GameDataManager>.Instance)
+        if (!GameDataManager.Instance)
         {
             return;
         }
         
-        var t = PersistentSingleton<GameDataManager>.Instance.GetLastDailyRewardTime().AddDays(1.0);
+        var t = GameDataManager.Instance.GetLastDailyRewardTime().AddDays(1.0);
         var span = t - DateTime.UtcNow;
         // A reminder is scheduled only if the next daily reward is still in the future. For
         // example, a last reward at 10:00 UTC checked at 20:00 UTC schedules it 14 hours ahead.

@@ -58,8 +58,8 @@ public class GroundTile : MonoBehaviour
 		// faded out, the saved materials get it, as FadeIn puts them back.
 		if (tileColorIndex != index)
 		{
-			(originalTileMaterial ? originalTileMaterial : tileRenderer.material).SetTextureOffset("_MainTex", ScriptableSingleton<Constants>.Instance.TileColorOffsets[index]);
-			(originalRoadMaterial ? originalRoadMaterial : roadRenderer.material).SetTextureOffset("_MainTex", ScriptableSingleton<Constants>.Instance.RoadColorOffsets[index]);
+			(originalTileMaterial ? originalTileMaterial : tileRenderer.material).SetTextureOffset("_MainTex", Constants.Instance.TileColorOffsets[index]);
+			(originalRoadMaterial ? originalRoadMaterial : roadRenderer.material).SetTextureOffset("_MainTex", Constants.Instance.RoadColorOffsets[index]);
 			tileColorIndex = index;
 		}
 	}

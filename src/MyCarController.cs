@@ -40,7 +40,7 @@ namespace Outrun
                 transform.position += transform.forward * MaximumVelocity * Time.deltaTime;
             }
 
-            if (PersistentSingleton<GameDataManager>.Instance.HaveItem(ItemDataType.magnet))
+            if (GameDataManager.Instance.HaveItem(ItemDataType.magnet))
             {
                 foreach (var coin in FindObjectsOfType<Coin>())
                 {

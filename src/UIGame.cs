@@ -76,7 +76,7 @@ public class UIGame : MonoBehaviour
     titleText.text = Locale.Get("title");
 
     // This label shows the same amount that the ad reward grants, continueCost.
-    collectCoinText.text = string.Format("+{0}", ScriptableSingleton<Constants>.Instance.continueCost);
+    collectCoinText.text = string.Format("+{0}", Constants.Instance.continueCost);
 
     continueScreen.Show(false);
 
@@ -165,7 +165,7 @@ public class UIGame : MonoBehaviour
     newVehicleCamera.gameObject.SetActive(false);
     ShowEndGameScreen();
     ShowCoinButton();
-    ShowCollectCoinButton(PersistentSingleton<GameDataManager>.Instance.IsReadyToCollectCoins());
+    ShowCollectCoinButton(GameDataManager.Instance.IsReadyToCollectCoins());
     GameManager.Instance.ReadyGame();
   }
 
@@ -181,7 +181,7 @@ public class UIGame : MonoBehaviour
       extraScoreText.text = string.Empty;
 
       //バージョンアップ情報をチェック
-      bool hasUpdates = !PersistentSingleton<GameDataManager>.Instance.HasAllPickableVehicles() && PersistentSingleton<GameDataManager>.Instance.CanPickByCoin();
+      bool hasUpdates = !GameDataManager.Instance.HasAllPickableVehicles() && GameDataManager.Instance.CanPickByCoin();
       var anim = selectVehicleButton.GetComponent<Animator>();
       anim.enabled = hasUpdates;
     }
@@ -400,7 +400,7 @@ public class UIGame : MonoBehaviour
     // of that, delayedShare waits for the file instead of sharing at once.
     ScreenCapture.CaptureScreenshot(ScreenshotName);
 
-    var constants = ScriptableSingleton<Constants>.Instance;
+    var constants = Constants.Instance;
     var text = Locale.Get("msg.share", constants.googlePlayStoreMarketURL, constants.appStoreMarketURL);
 
     StartCoroutine(delayedShare(path, text));
@@ -414,8 +414,8 @@ public class UIGame : MonoBehaviour
 
     GameManager.Instance.ShowRewardedVideo(() =>
     {
-      var constants = ScriptableSingleton<Constants>.Instance;
-      var gameData = PersistentSingleton<GameDataManager>.Instance;
+      var constants = Constants.Instance;
+      var gameData = GameDataManager.Instance;
       gameData.AddCoin((int)constants.continueCost);
 
       // 広告視聴以外のコイン獲得方法と足並みを揃えるためにセーブ処理を追加
@@ -444,14 +444,14 @@ public class UIGame : MonoBehaviour
     {
       yield return new WaitForSeconds(0.05f);
     }
-    ShowCollectCoinButton(PersistentSingleton<GameDataManager>.Instance.IsReadyToCollectCoins());
+    ShowCollectCoinButton(GameDataManager.Instance.IsReadyToCollectCoins());
     NativeShare.Share(text, screenShotPath, null, string.Empty, "image/png", true, string.Empty);
   }
 
   public void UpdateTestCourseText(int index)
   {
     //評価テスト用
-    testCourseText.text = "Course: " + (index + 1) + "/" + ScriptableSingleton<CourseList>.Instance.courses.Count;
+    testCourseText.text = "Course: " + (index + 1) + "/" + CourseList.Instance.courses.Count;
   }
 
   public void ShowControls()

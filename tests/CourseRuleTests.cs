@@ -93,7 +93,7 @@ public class CourseRuleTests
     static bool Crash(int best, int score, bool debug = false)
     {
         Play.Launch(debug: debug);
-        PersistentSingleton<GameDataManager>.Instance.SetBestScoreIf(best);
+        GameDataManager.Instance.SetBestScoreIf(best);
         GameManager.Instance.StartGame();
         GameManager.Instance.AddScore(score);
         GameManager.Instance.GameOver();

@@ -10,7 +10,7 @@ public class DataRuleTests
 {
     const string Save = "v3;60000;uid-1;42;True;2;0,2;7;9;111;3;222;1;1;333";
 
-    static GameDataManager Gdm => PersistentSingleton<GameDataManager>.Instance;
+    static GameDataManager Gdm => GameDataManager.Instance;
 
     static string[] Fields(string s) => s.Split(';').Skip(2).ToArray();
 

@@ -33,7 +33,7 @@ public static class Play
     public static T Find<T>() where T : Component => Engine.SceneComponents().OfType<T>().First();
 
     public static UIGame UI => GameManager.Instance.ui;
-    public static GameDataManager Data => PersistentSingleton<GameDataManager>.Instance;
+    public static GameDataManager Data => GameDataManager.Instance;
     public static Outrun.MyCarController Car => GameManager.Instance._players[0];
 
     /// <summary>The text shown by the scene object of that name.</summary>
