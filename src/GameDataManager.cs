@@ -40,8 +40,8 @@ public class GameDataManager : PersistentSingleton<GameDataManager> {
 		InitDataDictionary(localeAsset.text, out localeDic);
 		Locale.Init(localeDic);
 
-		if (PlayerPrefs.HasKey("outrun.lang")) {
-			Locale.SetLang(PlayerPrefs.GetString("outrun.lang"), false);
+		if (PlayerPrefs.HasKey(PrefsKeys.Lang)) {
+			Locale.SetLang(PlayerPrefs.GetString(PrefsKeys.Lang), false);
 		}
 
 		Debug.Log("init vehicles .." + Constants.Instance.vehicles.Count);

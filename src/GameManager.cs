@@ -107,8 +107,8 @@ public class GameManager : MonoBehaviour
     public void UpdateSoundManager()
     {
         // A missing preference counts as on, because the default is 1.
-        SoundManager.Instance.SfxOn = PlayerPrefs.GetInt("outrun.sound", 1) > 0;
-        SoundManager.Instance.MusicOn = PlayerPrefs.GetInt("outrun.music", 1) > 0;
+        SoundManager.Instance.SfxOn = PlayerPrefs.GetInt(PrefsKeys.sfxOn, 1) > 0;
+        SoundManager.Instance.MusicOn = PlayerPrefs.GetInt(PrefsKeys.musicOn, 1) > 0;
         if (SoundManager.Instance.MusicOn)
         {
             if (bgmClips.Length > 0)
