@@ -322,7 +322,7 @@ public class Course : MonoBehaviour
         instance.transform.SetParent(transform);
         tiles.Add(instance);
         if (Application.isPlaying)
-            instance.UpdateFence((int)GD.BestScore < Constants.Instance.newbieScoreMin);
+            instance.UpdateFence(GD.BestScore < Constants.Instance.newbieScoreMin);
 
         // The first tile of the list never gets coins or obstacles.
         if (Application.isPlaying && tiles.Count > 1)
@@ -396,7 +396,7 @@ public class Course : MonoBehaviour
 
         // Example: 2 obstacles over 4 forward tiles gives 0.5, about a 53% chance against 0–0.95.
         // A ratio of 0.95 or more always places.
-        float ratio = (float)leftObstacles / (float)leftForwardTiles;
+        float ratio = (float)leftObstacles / leftForwardTiles;
         if (ratio < 0.3f)
             ratio = 0.3f;
 

@@ -42,7 +42,7 @@ public class GD
     /// Expects UTC ticks. The value turns negative once expired, and an expiry 600 s ahead gives
     /// 600.
     /// </summary>
-    public static double MagnetLeftSeconds {  get { return new TimeSpan((long)MagnetExpireAt - DateTime.UtcNow.Ticks).TotalSeconds; } }
+    public static double MagnetLeftSeconds {  get { return new TimeSpan(MagnetExpireAt - DateTime.UtcNow.Ticks).TotalSeconds; } }
 
     public static void LoadData(GameData data)
     {

@@ -110,7 +110,7 @@ public class GameData
 		// marking dirty.
 		if (unlockedVehicles.Contains(index))
 		{
-			var changed = (int)selectedVehicle != index;
+			var changed = selectedVehicle != index;
 			selectedVehicle = index;
 
 			if (changed) isDirty = true;
@@ -194,7 +194,7 @@ public class GameData
 	{
 		var data = "v" + VERSION; // version
 		data += ";" + TotalPlayingTime.TotalMilliseconds;
-		data += ";" + (string)uid;
+		data += ";" + uid;
 		data += ";" + coin.ToString();
 		data += ";" + purchased;
 		data += ";" + selectedVehicle.ToString();

@@ -204,7 +204,7 @@ public class GameDataManager : PersistentSingleton<GameDataManager> {
 
 	public int GetPickCost() {
 		ObscuredInt price = Constants.Instance.buyCost;
-		price = (ObscuredInt)Mathf.Clamp(price + (GD.UnlockedVehicles.Count - 1) * (int)Constants.Instance.buyCostIncPerLevel, (int)Constants.Instance.buyCost, (int)Constants.Instance.buyCostMax);
+		price = Mathf.Clamp(price + (GD.UnlockedVehicles.Count - 1) * Constants.Instance.buyCostIncPerLevel, Constants.Instance.buyCost, Constants.Instance.buyCostMax);
 		return price;
 	}
 
@@ -231,7 +231,7 @@ public class GameDataManager : PersistentSingleton<GameDataManager> {
 	public bool IsReadyToCollectCoins() {
 		var nowTime = DateTime.UtcNow;
 		var lastTime = new DateTime(data.lastCollectedCoinTimeAt, DateTimeKind.Utc);
-		return ((nowTime - lastTime).TotalMinutes >= (int)Constants.Instance.collectableIntervalMinites);
+		return ((nowTime - lastTime).TotalMinutes >= Constants.Instance.collectableIntervalMinites);
 	}
 
 	public void CheckCollectExtraCoinTime() {		
@@ -358,7 +358,7 @@ public class GameDataManager : PersistentSingleton<GameDataManager> {
 
 	public bool BuyItem(ItemData itemData) {
 		if (itemData.costCoins > 0 && GD.HaveCoin(itemData.costCoins)) {
-			AddCoin((int)-itemData.costCoins);
+			AddCoin(-itemData.costCoins);
 			AddItem(itemData);
 
 			Firebase.Analytics.FirebaseAnalytics.LogEvent(

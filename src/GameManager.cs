@@ -520,8 +520,8 @@ public class GameManager : MonoBehaviour
             
             FirebaseAnalytics.LogEvent(
                 FirebaseAnalytics.EventPostScore,
-                new Parameter(FirebaseAnalytics.ParameterScore, (int)this.score),
-                new Parameter(FirebaseAnalytics.ParameterLevel, (int)this.lastCourseIndex),
+                new Parameter(FirebaseAnalytics.ParameterScore, this.score),
+                new Parameter(FirebaseAnalytics.ParameterLevel, this.lastCourseIndex),
                 new Parameter(FirebaseAnalytics.ParameterCharacter, GD.SelectedVehicle.ToString()) 
             );
         }
@@ -982,7 +982,7 @@ public class GameManager : MonoBehaviour
             // animation.
             if (result.rewardVehicle > 0)
             {
-                Instance.ui.ShowNewVehicle((int)result.rewardVehicle);
+                Instance.ui.ShowNewVehicle(result.rewardVehicle);
             }
             else if (result.rewardCoin > 0)
             {

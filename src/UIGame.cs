@@ -175,8 +175,8 @@ public class UIGame : MonoBehaviour
     UnityEngine.Debug.Log("ShowEndGameScreen() visible: " + visible);
     if (visible)
     {
-      UpdateLastScore((int)GD.LastScore);
-      UpdateBestScore((int)GD.BestScore, isNewBest);
+      UpdateLastScore(GD.LastScore);
+      UpdateBestScore(GD.BestScore, isNewBest);
       scoreText.text = string.Empty;
       extraScoreText.text = string.Empty;
 
@@ -416,14 +416,14 @@ public class UIGame : MonoBehaviour
     {
       var constants = Constants.Instance;
       var gameData = GameDataManager.Instance;
-      gameData.AddCoin((int)constants.continueCost);
+      gameData.AddCoin(constants.continueCost);
 
       // 広告視聴以外のコイン獲得方法と足並みを揃えるためにセーブ処理を追加
       gameData.CheckCollectExtraCoinTime();
       gameData.AutoSave();
       // GD.Coin already includes the reward, so passing continueCost as the delta animates up from
       // the previous total.
-      UpdateCoin(GD.Coin, (int)constants.continueCost);
+      UpdateCoin(GD.Coin, constants.continueCost);
 
       GameManager.Instance.PlayCollectCoinsClip();
 
@@ -431,7 +431,7 @@ public class UIGame : MonoBehaviour
         Firebase.Analytics.FirebaseAnalytics.EventEarnVirtualCurrency,
         new Firebase.Analytics.Parameter(Firebase.Analytics.FirebaseAnalytics.ParameterItemName, "show_ads"),
         new Firebase.Analytics.Parameter(Firebase.Analytics.FirebaseAnalytics.ParameterVirtualCurrencyName, "coin"),
-        new Firebase.Analytics.Parameter(Firebase.Analytics.FirebaseAnalytics.ParameterValue, (long)(int)constants.continueCost)
+        new Firebase.Analytics.Parameter(Firebase.Analytics.FirebaseAnalytics.ParameterValue, constants.continueCost)
      );
     });
   }
