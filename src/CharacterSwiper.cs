@@ -50,33 +50,30 @@ public class CharacterSwiper : MonoBehaviour, IPointerDownHandler, IPointerUpHan
     {
         if (m_Dragging)
         {
-            Vector3 raycast = Vector3.zero;
+            Vector3 dragDelta = Vector3.zero;
 
             if (Input.touchCount > 0)
             {
                 if (Input.GetTouch(0).phase == TouchPhase.Moved)
                 {
-                    if (swiperCamera.ScreenPointToRay(Input.GetTouch(0).position) is Ray ray 
-                        && swiperCamera.ScreenPointToRay(m_Center) is Ray oldRay)
+                    Ray ray = swiperCamera.ScreenPointToRay(Input.GetTouch(0).position);
+                    Ray oldRay = swiperCamera.ScreenPointToRay(m_Center);
+                    if (Physics.Raycast(ray, out RaycastHit hitResult, float.MaxValue, vehicleLayer)
+                        && Physics.Raycast(oldRay, out RaycastHit oldHitResult, float.MaxValue, vehicleLayer))
                     {
-                        if (Physics.Raycast(ray, out RaycastHit hitResult, float.MaxValue, vehicleLayer)
-                            && Physics.Raycast(oldRay, out RaycastHit oldHitResult, float.MaxValue, vehicleLayer))
-                        {
-                            // Both rays must hit vehicleLayer; otherwise this frame does not move
-                            // the carousel.
-                            raycast = hitResult.point - oldHitResult.point;
-                        }
+                        // Both rays must hit vehicleLayer; otherwise this frame does not move
+                        // the carousel.
+                        dragDelta = hitResult.point - oldHitResult.point;
                     }
                 }
             }
 
-            if (raycast.x != 0)
+            if (dragDelta.x != 0)
             { 
                 // The offset applies to the position captured on press instead of accumulating.
                 // For example, dragging 2 units right puts target 3 units left of its start at
                 // sensitivity 1.5.
-                var currentDelta = targetPosition + new Vector3(-raycast.x * xSensitivity, 0, 0);
-                target.position = currentDelta;
+                target.position = targetPosition + new Vector3(-dragDelta.x * xSensitivity, 0, 0);
             }
         }
 
@@ -86,13 +83,13 @@ public class CharacterSwiper : MonoBehaviour, IPointerDownHandler, IPointerUpHan
             {
                 // Past a bound, x eases back by xSmooth * deltaTime each frame (8 * 0.016 ≈ 0.13
                 // of the gap), while y and z snap to that bound.
-                float vel = Mathf.Lerp(target.localPosition.x, viewMin.x, xSmooth * Time.deltaTime);
-                target.localPosition = new Vector3(vel, viewMin.y, viewMin.z);
+                float x = Mathf.Lerp(target.localPosition.x, viewMin.x, xSmooth * Time.deltaTime);
+                target.localPosition = new Vector3(x, viewMin.y, viewMin.z);
             }
             else if (target.localPosition.x > viewMax.x)
             {
-                float vel = Mathf.Lerp(target.localPosition.x, viewMax.x, xSmooth * Time.deltaTime);
-                target.localPosition = new Vector3(vel, viewMax.y, viewMax.z);
+                float x = Mathf.Lerp(target.localPosition.x, viewMax.x, xSmooth * Time.deltaTime);
+                target.localPosition = new Vector3(x, viewMax.y, viewMax.z);
             }
         }
 

@@ -74,10 +74,9 @@ public class Constants : ScriptableSingleton<Constants>
         var milliseconds = CodeStage.AntiCheat.Detectors.TimeCheatingDetector.GetOnlineTime("pool.ntp.org");
         if (milliseconds < 0)
             return DateTime.UtcNow;
-        var veryateRef = new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+        var epoch = new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc);
         var milliSec = new TimeSpan((long)milliseconds * TimeSpan.TicksPerMillisecond);
-        var current = veryateRef + milliSec;
 
-        return current;
+        return epoch + milliSec;
     }
 }

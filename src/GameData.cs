@@ -246,10 +246,8 @@ public class GameData
 
 	internal static string DefaultGuidGenerator()
 	{
-		long ticks = DateTime.Now.Ticks;
-
 		// Lowercase hex of local-time ticks; ticks 255 give "ff".
-		return string.Format("{0:X}", ticks).ToLower();
+		return string.Format("{0:X}", DateTime.Now.Ticks).ToLower();
 	}
 
 	public static GameData FromString(string s)

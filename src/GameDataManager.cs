@@ -36,8 +36,7 @@ public class GameDataManager : PersistentSingleton<GameDataManager> {
 		Initialized = true;
 
 		// locale data
-		Dictionary<string, LocaleData> localeDic = new Dictionary<string, LocaleData>();
-		InitDataDictionary(localeAsset.text, out localeDic);
+		InitDataDictionary(localeAsset.text, out Dictionary<string, LocaleData> localeDic);
 		Locale.Init(localeDic);
 
 		if (PlayerPrefs.HasKey(PrefsKeys.Lang)) {
@@ -150,8 +149,6 @@ public class GameDataManager : PersistentSingleton<GameDataManager> {
 	}
 
 	private int PickVehicle() {
-		var cands = new List<VehicleData>();
-
 		int limit = Constants.Instance.vehicles.Count;
 		int accumulated = 0;
 		List<int> milestone = new List<int>(limit);
@@ -162,7 +159,6 @@ public class GameDataManager : PersistentSingleton<GameDataManager> {
 			if (v.isSecret) continue;
 			if (HaveVehicle(i)) continue;
 
-			cands.Add(v);
 			accumulated += v.pickRate;
 			milestone[i] = accumulated;
 		}

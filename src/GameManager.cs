@@ -1079,8 +1079,6 @@ public class GameManager : MonoBehaviour
     public bool ProtectFromObstacle(GameObject obstacle)
     {
         Debug.Log("ProtectFromObstacle() : " + obstacle.name);
-        ObstacleObject o = obstacle.GetComponentInParent<ObstacleObject>();
-        
         if (!GameDataManager.Instance.HaveItem(ItemDataType.shield))
         {
             return false;

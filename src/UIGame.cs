@@ -244,8 +244,7 @@ public class UIGame : MonoBehaviour
 
   public void GoTitleMenu()
   {
-    UIGame ui = GameManager.Instance.ui;
-    ui.FadeOut(0.5f, () => ShowTitle());
+    GameManager.Instance.ui.FadeOut(0.5f, () => ShowTitle());
   }
 
   public void ShowNewVehicle(int picked)
@@ -369,8 +368,7 @@ public class UIGame : MonoBehaviour
   //車選択に行くボタンが押された時の処理
   public void OnChangeButtonClick()
   {
-    UIGame ui = GameManager.Instance.ui;
-    ui.FadeOut(0.5f, () => ShowVehicle(GD.SelectedVehicle));
+    GameManager.Instance.ui.FadeOut(0.5f, () => ShowVehicle(GD.SelectedVehicle));
   }
 
   //ランキングボタンが押された時の処理
