@@ -219,28 +219,28 @@ public class GameData
 	public string ToStringFull()
 	{
 		var data = ToString();
-		var sanitized = data.Split(';');
+		var fields = data.Split(';');
 		var dump = string.Empty;
 
 		var i = 0;
-		dump += "VERSION: " + sanitized[i++] + "\n";
-		dump += "TotalPlayingTime: " + sanitized[i++] + "\n";
-		dump += "uid: " + sanitized[i++] + "\n";
-		dump += "coin: " + sanitized[i++] + "\n";
-		dump += "purchased: " + sanitized[i++] + "\n";
-		dump += "selectedVehicle: " + sanitized[i++] + "\n";
-		dump += "unlockedVehicles: " + sanitized[i++] + "\n";
-		dump += "lastScore: " + sanitized[i++] + "\n";
-		dump += "bestScore: " + sanitized[i++] + "\n";
+		dump += "VERSION: " + fields[i++] + "\n";
+		dump += "TotalPlayingTime: " + fields[i++] + "\n";
+		dump += "uid: " + fields[i++] + "\n";
+		dump += "coin: " + fields[i++] + "\n";
+		dump += "purchased: " + fields[i++] + "\n";
+		dump += "selectedVehicle: " + fields[i++] + "\n";
+		dump += "unlockedVehicles: " + fields[i++] + "\n";
+		dump += "lastScore: " + fields[i++] + "\n";
+		dump += "bestScore: " + fields[i++] + "\n";
 
-		dump += "lastDailyRewardTimeAt: " + sanitized[i++] + "\n";
-		dump += "dailyRewardDay: " + sanitized[i++] + "\n";
+		dump += "lastDailyRewardTimeAt: " + fields[i++] + "\n";
+		dump += "dailyRewardDay: " + fields[i++] + "\n";
 
-		dump += "lastCollectedCoinTimeAt: " + sanitized[i++] + "\n";
+		dump += "lastCollectedCoinTimeAt: " + fields[i++] + "\n";
 
-		dump += "itemShield: " + sanitized[i++] + "\n";
-		dump += "itemWing: " + sanitized[i++] + "\n";
-		dump += "itemMagnetTimeAt: " + sanitized[i++] + "\n";
+		dump += "itemShield: " + fields[i++] + "\n";
+		dump += "itemWing: " + fields[i++] + "\n";
+		dump += "itemMagnetTimeAt: " + fields[i++] + "\n";
 		return dump;
 	}
 
@@ -256,9 +256,9 @@ public class GameData
 		// TotalPlayingTime adds the time elapsed since this moment to the stored time.
 		data.loadedTime = DateTime.Now;
 
-		var sanitized = s.Split(';');
+		var fields = s.Split(';');
 		// Input without a leading "v" gives a default profile with a fresh uid.
-		if (!sanitized[0].StartsWith("v"))
+		if (!fields[0].StartsWith("v"))
 		{
 			Debug.LogError("Failed to parse game progress from: " + s);
 			data.ResetUID();
@@ -266,35 +266,35 @@ public class GameData
 		}
 
 		// "v3" yields 3.
-		var version = Convert.ToInt32(sanitized[0].Substring(1)); // version
-		var ms = double.Parse(sanitized[1]);
+		var version = Convert.ToInt32(fields[0].Substring(1)); // version
+		var ms = double.Parse(fields[1]);
 		// Negative stored time is clamped to zero.
 		data.playingTimeSpan = TimeSpan.FromMilliseconds((ms > 0) ? ms : 0);
-		data.uid = sanitized[2];
-		data.coin = Convert.ToInt32(sanitized[3]);
-		data.purchased = Convert.ToBoolean(sanitized[4]);
-		data.selectedVehicle = Convert.ToInt32(sanitized[5]);
+		data.uid = fields[2];
+		data.coin = Convert.ToInt32(fields[3]);
+		data.purchased = Convert.ToBoolean(fields[4]);
+		data.selectedVehicle = Convert.ToInt32(fields[5]);
 
-		var strList = sanitized[6].Split(',');
+		var strList = fields[6].Split(',');
 		var intList = Array.ConvertAll(strList, value => (ObscuredInt)Convert.ToInt32(value));
 
 		data.unlockedVehicles = new List<ObscuredInt>(intList);
-		data.lastScore = Convert.ToInt32(sanitized[7]);
-		data.bestScore = Convert.ToInt32(sanitized[8]);
+		data.lastScore = Convert.ToInt32(fields[7]);
+		data.bestScore = Convert.ToInt32(fields[8]);
 
-		data.lastDailyRewardTimeAt = Convert.ToInt64(sanitized[9]);
-		data.dailyRewardDay = Convert.ToInt32(sanitized[10]);
+		data.lastDailyRewardTimeAt = Convert.ToInt64(fields[9]);
+		data.dailyRewardDay = Convert.ToInt32(fields[10]);
 
 		if (version >= 2)
 		{
-			data.lastCollectedCoinTimeAt = Convert.ToInt64(sanitized[11]);
+			data.lastCollectedCoinTimeAt = Convert.ToInt64(fields[11]);
 		}
 
 		if (version >= 3)
 		{
-			data.itemShield = Convert.ToInt32(sanitized[12]);
-			data.itemWing = Convert.ToInt32(sanitized[13]);
-			data.itemMagnetExpireAt = Convert.ToInt64(sanitized[14]);
+			data.itemShield = Convert.ToInt32(fields[12]);
+			data.itemWing = Convert.ToInt32(fields[13]);
+			data.itemMagnetExpireAt = Convert.ToInt64(fields[14]);
 		}
 
 		return data;
