@@ -431,7 +431,7 @@ public class GameDataManager : PersistentSingleton<GameDataManager> {
 		for(int i = 1; i < grid.Length; i++) {
 			if (grid[i][0].StartsWith("#")) continue;
 
-			System.Type[] paramTypes = new System.Type[] { typeof(string[]) };
+			Type[] paramTypes = new Type[] { typeof(string[]) };
 			System.Reflection.ConstructorInfo ctorInfo = typeof(T).GetConstructor(paramTypes);
 			T item = (T)ctorInfo.Invoke(new object[] {grid[i]});
 			list.Add(item);
@@ -445,7 +445,7 @@ public class GameDataManager : PersistentSingleton<GameDataManager> {
 
 		// start from 1 to skip the first row 
 		for(int i = 1; i < grid.Length; i++) {
-			System.Type[] paramTypes = new System.Type[] { typeof(string[]) };
+			Type[] paramTypes = new Type[] { typeof(string[]) };
 			System.Reflection.ConstructorInfo ctorInfo = typeof(T).GetConstructor(paramTypes);
 			T item = (T)ctorInfo.Invoke(new object[] {grid[i]});
 			if (dictionary.ContainsKey( grid[i][0] )) {

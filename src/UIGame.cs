@@ -120,7 +120,7 @@ public class UIGame : MonoBehaviour
   {
     bestScoreText.text = string.Format("{0:d}", score);
     bestScoreLabel.text = Locale.Get(isNewBest ? "new_best" : "best");
-    bestScoreLabel.color = isNewBest ? UnityEngine.Color.yellow : UnityEngine.Color.white;
+    bestScoreLabel.color = isNewBest ? Color.yellow : Color.white;
     // The best-score animation runs only for a new best.
     bestScoreAnim.enabled = isNewBest;
   }
@@ -144,14 +144,14 @@ public class UIGame : MonoBehaviour
   //コインボタンの表示設定
   public void ShowCoinButton(bool visible = true, bool showGetMoreButton = true)
   {
-    UnityEngine.Debug.Log("ShowCoinButton() visible: " + visible + ", showGetMoreButton: " + showGetMoreButton);
+    Debug.Log("ShowCoinButton() visible: " + visible + ", showGetMoreButton: " + showGetMoreButton);
     coin.gameObject.SetActive(visible);
     getMoreCoinButton.SetActive(showGetMoreButton);
   }
 
   public void ShowCollectCoinButton(bool visible, bool onTitle = true)
   {
-    UnityEngine.Debug.Log("ShowCollectCoinButton() visible: " + visible + ", onTitle: " + onTitle);
+    Debug.Log("ShowCollectCoinButton() visible: " + visible + ", onTitle: " + onTitle);
     collectCoinButton.gameObject.SetActive(visible);
     // The position is applied even when hiding, so the button reappears wherever the last call
     // placed it.
@@ -172,7 +172,7 @@ public class UIGame : MonoBehaviour
   //エンドゲーム画面に関する表示処理
   public void ShowEndGameScreen(bool visible = true, bool isNewBest = false)
   {
-    UnityEngine.Debug.Log("ShowEndGameScreen() visible: " + visible);
+    Debug.Log("ShowEndGameScreen() visible: " + visible);
     if (visible)
     {
       UpdateLastScore(GD.LastScore);
@@ -387,7 +387,7 @@ public class UIGame : MonoBehaviour
   public void OnShareButtonClick()
   {
     // ローカルの場合に、Share される画像が更新されない問題が起こるので、先に既存のファイルを削除
-    string path = System.IO.Path.Combine(Application.persistentDataPath, ScreenshotName);
+    string path = Path.Combine(Application.persistentDataPath, ScreenshotName);
     if (File.Exists(path))
     {
       File.Delete(path);
@@ -438,7 +438,7 @@ public class UIGame : MonoBehaviour
   {
     // Polls every 0.05 s until the screenshot file exists, because the capture finishes after this
     // coroutine starts. The collect button stays hidden until then, so it is not in the picture.
-    while (!System.IO.File.Exists(screenShotPath))
+    while (!File.Exists(screenShotPath))
     {
       yield return new WaitForSeconds(0.05f);
     }
