@@ -11,9 +11,9 @@ using Util;
 using Xunit;
 
 /// <summary>
-/// One test a job of the game, each played through the example's scene.
+/// One test for each thing the game does for a player, each played through the example's scene.
 /// </summary>
-public class JobTests
+public class GameTests
 {
     static string SaveWith(Action<GameData> change)
     {
@@ -29,7 +29,7 @@ public class JobTests
     static void Click(GameObject button) => button.GetComponent<Button>().onClick.Invoke();
 
     [Fact]
-    public void Job01_LaunchShowsTitleWithSavedProgressAndTheCar()
+    public void LaunchShowsTitleWithSavedProgressAndTheCar()
     {
         var folder = SaveWith(d => { d.coin = 250; d.lastScore = 12; d.bestScore = 30; });
         Play.Launch(folder);
@@ -45,7 +45,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job02_RunCountsDownDrivesSteersScoresCollectsAndLaysCourses()
+    public void RunCountsDownDrivesSteersScoresCollectsAndLaysCourses()
     {
         Play.Launch();
         Play.UI.startButton.onClick.Invoke();
@@ -87,7 +87,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job03_FallEndsTheRunWithEffectsScoresLeaderboardAndAd()
+    public void FallEndsTheRunWithEffectsScoresLeaderboardAndAd()
     {
         Play.Launch();
         Play.Data.AddCoin(1000);
@@ -109,7 +109,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job04_ContinueOncePerRunForCoinsOrVideoKeepsTheScore()
+    public void ContinueOncePerRunForCoinsOrVideoKeepsTheScore()
     {
         // Any score may continue here; the thresholds have their own test.
         int newbieScoreMin = Constants.Instance.newbieScoreMin;
@@ -153,7 +153,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job05_ItemsBoughtWithCoinsShieldWingAndMagnet()
+    public void ItemsBoughtWithCoinsShieldWingAndMagnet()
     {
         Play.Launch();
         Play.Data.AddCoin(1000);
@@ -192,7 +192,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job06_TappingOrDraggingToAnOwnedVehicleMakesItTheNextCar()
+    public void TappingOrDraggingToAnOwnedVehicleMakesItTheNextCar()
     {
         Play.Launch();
         Play.Data.AddCoin(1000);
@@ -223,7 +223,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job07_BuyingARandomVehicleShowsItOnTheNewVehicleScreen()
+    public void BuyingARandomVehicleShowsItOnTheNewVehicleScreen()
     {
         Play.Launch();
         Play.Data.AddCoin(1000);
@@ -240,7 +240,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job08_DailyRewardGivesCoinsOrTheSecretVehicleOnItsDay()
+    public void DailyRewardGivesCoinsOrTheSecretVehicleOnItsDay()
     {
         Play.Launch(SaveWith(d => d.lastDailyRewardTimeAt = DateTime.UtcNow.AddHours(-25).Ticks));
         Assert.Equal("Day 1 reward", Play.Text("DailyDay"));
@@ -254,7 +254,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job09_CollectButtonGivesCoinsForARewardedAd()
+    public void CollectButtonGivesCoinsForARewardedAd()
     {
         Play.Launch();
         Play.UI.GoTitleMenu();
@@ -269,7 +269,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job10_CoinShopChangesNothingUnpaidAndPaysOutWhenPaid()
+    public void CoinShopChangesNothingUnpaidAndPaysOutWhenPaid()
     {
         Play.Launch();
         Click(Play.UI.getMoreCoinButton);
@@ -299,7 +299,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job11_PauseResumeQuitToTitleAndTheBackKey()
+    public void PauseResumeQuitToTitleAndTheBackKey()
     {
         Play.Launch();
         Play.StartRun();
@@ -331,7 +331,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job12_SettingsSwitchSoundLanguageResetAndCredits()
+    public void SettingsSwitchSoundLanguageResetAndCredits()
     {
         Play.Launch();
         var settings = Play.UI.settings;
@@ -364,7 +364,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job13_ShareScreenshotLeaderboardAndStorePage()
+    public void ShareScreenshotLeaderboardAndStorePage()
     {
         var folder = Play.Launch();
         var screenshot = Path.Combine(folder, "screenshot.png");
@@ -391,7 +391,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job14_CloudCopyIsTheEncryptedSave()
+    public void CloudCopyIsTheEncryptedSave()
     {
         Play.Launch();
         Play.Data.AddCoin(120);
@@ -404,7 +404,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job15_ReminderForTheNextDailyRewardWhenFocusIsLostOrOnQuit()
+    public void ReminderForTheNextDailyRewardWhenFocusIsLostOrOnQuit()
     {
         Play.Launch();
         Engine.SendToAll("OnApplicationFocus", false);
@@ -419,7 +419,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job16_TimeCheatingResetsRewardAndMagnetAndWithholdsRewards()
+    public void TimeCheatingResetsRewardAndMagnetAndWithholdsRewards()
     {
         var folder = SaveWith(d =>
         {
@@ -445,7 +445,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job17_DebugBuildTestCoursesAndTheirGoalPost()
+    public void DebugBuildTestCoursesAndTheirGoalPost()
     {
         Play.Launch(debug: true);
         Assert.True(Play.UI.devScreen.activeInHierarchy);
@@ -464,7 +464,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job18_CameraSwitchShakeOnCrashAndBackgroundColourPerTileSet()
+    public void CameraSwitchShakeOnCrashAndBackgroundColourPerTileSet()
     {
         Play.Launch();
         var cameras = GameManager.Instance.CameraControllers;
@@ -486,7 +486,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job19_CourseLayingOutsidePlayMode()
+    public void CourseLayingOutsidePlayMode()
     {
         Play.Launch();
         var data = CourseList.Instance.courses[0].Clone();
@@ -514,7 +514,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job20_BackgroundWrapsAndATileHidingTheCarFadesOutAndBack()
+    public void BackgroundWrapsAndATileHidingTheCarFadesOutAndBack()
     {
         Play.Launch();
         var background = Play.Find<Background>();
