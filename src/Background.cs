@@ -23,8 +23,8 @@ public class Background : MonoBehaviour
             t.Translate(direction * speed * Time.deltaTime);
 
             // scroll
-            if (t.transform.localPosition.x < scrollMin.x) t.transform.localPosition += new Vector3(scrollMax.x, 0, 0);
-            else if (t.transform.localPosition.z < scrollMin.z) t.transform.localPosition += new Vector3(0, 0, scrollMax.z);
+            if (t.localPosition.x < scrollMin.x) t.localPosition += new Vector3(scrollMax.x, 0, 0);
+            else if (t.localPosition.z < scrollMin.z) t.localPosition += new Vector3(0, 0, scrollMax.z);
         }
     }
 

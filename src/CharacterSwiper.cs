@@ -100,9 +100,9 @@ public class CharacterSwiper : MonoBehaviour, IPointerDownHandler, IPointerUpHan
 
     public void SelectVehicle(VehicleInfo info)
     {
-        var currentPos = target.transform.position;
+        var currentPos = target.position;
         currentPos.x = info.transform.position.x;
-        target.transform.position = currentPos;
+        target.position = currentPos;
         OnFocusVehicle(info);
     }
 
