@@ -21,7 +21,6 @@ public class CharacterSwiper : MonoBehaviour, IPointerDownHandler, IPointerUpHan
     public float zoomDuration = 0.3f;
 
     bool m_Dragging;
-    int m_Id = -1;
     Vector2 m_PreviousTouchPos;
     Vector2 m_Center;
     Vector3 m_PreviousMouse;
@@ -33,7 +32,6 @@ public class CharacterSwiper : MonoBehaviour, IPointerDownHandler, IPointerUpHan
 
     public void OnPointerDown(PointerEventData data)
     {
-        m_Id = data.pointerId;
         targetPosition = target.position;
 
         // GetTouch(0) requires an active touch. Drag offsets are measured from this point.
@@ -137,7 +135,6 @@ public class CharacterSwiper : MonoBehaviour, IPointerDownHandler, IPointerUpHan
     public void OnPointerUp(PointerEventData data)
     {
         m_Dragging = false;
-        m_Id = -1;
     }
 
     private void OnFocusVehicle(VehicleInfo info)

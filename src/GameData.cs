@@ -46,7 +46,6 @@ public class GameData
 	public GameData()
 	{
 		Reset();
-		playingTimeSpan = new TimeSpan();
 	}
 
 	public bool IsDirty
